@@ -7,7 +7,6 @@ using log;
 using utilities;
 using Mailbox;
 using CryptoUtilities;
-using CollectionUtilities;
 
 namespace OSFeedback
 {

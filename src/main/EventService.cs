@@ -1,7 +1,6 @@
 using System;
 using Excal;
 using System.Timers;
-using Excal.Utils;
 using System.Net.NetworkInformation;
 using utilities;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using utilities;
-using mailbox;
 using TorritixSupportCore;
 using TorritixExcaliburShare;
 using Excal;

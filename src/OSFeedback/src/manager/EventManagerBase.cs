@@ -66,7 +66,7 @@ namespace OSFeedback
         /// </summary>
         protected System.Timers.Timer _post_timer = new System.Timers.Timer();
 
-        protected utilities.LastStatus lastStautsCompare;
+        protected utilities.LastStatus lastStautsCompare = new utilities.LastStatus();
 
         public bool SendOnce = true;
 
