@@ -45,7 +45,6 @@ namespace Example
             {
                 Thread.Sleep(200);
             }
-            service.StopTimer();
 
             int result = 1;
             foreach (CollectionResultPost post in collectionResult.Posts)
@@ -64,6 +63,7 @@ namespace Example
                 Console.Error.WriteLine("the feedback was not posted");
             }
 
+            service.StopTimer();
             service.Dispose();
             collectionResult.Stop();
             return result;
