@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -46,8 +47,8 @@ namespace Example
                 Thread.Sleep(200);
             }
 
-            int result = 1;
-            foreach (CollectionResultPost post in collectionResult.Posts)
+            List<CollectionResultPost> posts = collectionResult.Posts;
+            foreach (CollectionResultPost post in posts)
             {
                 Console.WriteLine("posted to " + post.Host);
                 foreach (JToken question in post.Response["Questionnaire"])
@@ -56,9 +57,8 @@ namespace Example
                         question["QuestionId"], question["Rating"], question["Text"],
                         string.Join(" ", question["Tags"].Where(t => (bool)t["Selected"]).Select(t => t["TagId"]))));
                 }
-                result = 0;
             }
-            if (result != 0)
+            if (posts.Count == 0)
             {
                 Console.Error.WriteLine("the feedback was not posted");
             }
@@ -66,7 +66,7 @@ namespace Example
             service.StopTimer();
             service.Dispose();
             collectionResult.Stop();
-            return result;
+            return posts.Count > 0 ? 0 : 1;
         }
     }
 }
