@@ -1,5 +1,5 @@
 // Stand-in for the application's mailbox and its cipher (namespaces Mailbox and CryptoUtilities):
-// AES with a key held here; the cipher text is handed out as Base64 text in bytes.
+// AES with a key held here; the cipher text is binary, its IV first.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -30,7 +30,7 @@ namespace CryptoUtilities
         }
 
         /// <summary>
-        /// encrypts with a new IV, which leads the cipher text; returns the Base64 text as bytes
+        /// encrypts with a new IV, which leads the cipher text
         /// </summary>
         public byte[] Encrypt(byte[] plain)
         {
@@ -41,13 +41,12 @@ namespace CryptoUtilities
                 byte[] data = new byte[aes.IV.Length + cipher.Length];
                 aes.IV.CopyTo(data, 0);
                 cipher.CopyTo(data, aes.IV.Length);
-                return Encoding.ASCII.GetBytes(Convert.ToBase64String(data));
+                return data;
             }
         }
 
-        public byte[] Decrypt(byte[] encrypted)
+        public byte[] Decrypt(byte[] data)
         {
-            byte[] data = Convert.FromBase64String(Encoding.ASCII.GetString(encrypted));
             using (Aes aes = Aes.Create())
             {
                 aes.Key = _key;

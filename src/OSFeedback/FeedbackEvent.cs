@@ -171,7 +171,7 @@ namespace OSFeedback
                 byte[] encryptBytes = cipher.Encrypt(bytes);
 
                 XmlElement commentEle = doc.CreateElement(N_COMMENT);
-                commentEle.InnerText = Encoding.Default.GetString(encryptBytes);
+                commentEle.InnerText = Convert.ToBase64String(encryptBytes);
                 ele.AppendChild(commentEle);
             }
             doc.LastChild.AppendChild(ele);
@@ -230,7 +230,7 @@ namespace OSFeedback
                         break;
                     case FeedbackEvent.N_COMMENT:
                         string encryptString = ele.InnerText;
-                        byte[] decytrptBytes = Encoding.Default.GetBytes(ele.InnerText);
+                        byte[] decytrptBytes = Convert.FromBase64String(ele.InnerText);
 
                         MBoxCipher cipher = MBoxCipher.GetInstance();
                         byte[] bytes = cipher.Decrypt(decytrptBytes);
