@@ -64,6 +64,18 @@ namespace OSFeedback.Tests
             Assert.Empty(Host.Queue(loader));
         }
 
+        [Fact]
+        public void FeedbackAddedBeforeTheCacheIsLoadedIsNotWrittenAndThePartitionIsReleased()
+        {
+            string folder = Host.NewFolder();
+            FeedbackEventManager manager = Manager(folder);
+            manager.Add(Feedback("t1", null));
+
+            Assert.Single(Host.Queue(manager));
+            Assert.False(File.Exists(Host.CachePath(folder)));
+            Assert.False(manager.TorritixSupportMountStatus);
+        }
+
         private static LogEvent Status(string value)
         {
             return new LogEvent

@@ -199,6 +199,8 @@ namespace OSFeedback
                         if (!this.Loaded)
                         {
                             LogWrapper.Logger.Warn(string.Format("FeedbackEventManager.Dump():Local data is still wait to load and exit dump for{0}", dumpTypeEnum.ToString()));
+                            this.EventPath = eventPath;
+                            UnMountTorritixSupportPartition();
                             return;
                         }
                     }
