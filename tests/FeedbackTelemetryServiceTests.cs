@@ -39,6 +39,26 @@ namespace OSFeedback.Tests
             Assert.Throws<Exception>(() => FeedbackTelemetryService.GetInstance().Init(Path.Combine(Host.NewFolder(), "missing"), Host.Hidden));
         }
 
+        /// <summary>
+        /// another of the host's event services, beside the feedback service
+        /// </summary>
+        private class OtherService : EventService
+        {
+            public static void NetworkAddressChanged()
+            {
+                NetworkAddressChangedCb(null, EventArgs.Empty);
+            }
+        }
+
+        [Fact]
+        public void NetworkChangeAfterAnotherServiceIsDisposedDoesNotThrow()
+        {
+            FeedbackTelemetryService.GetInstance();
+            new OtherService().Dispose();
+
+            OtherService.NetworkAddressChanged();
+        }
+
         [Fact]
         public void BatchFileIsImportedIntoTheCacheAndDeleted()
         {

@@ -29,7 +29,7 @@ namespace OSFeedback
         protected static void NetworkAddressChangedCb(object sender, EventArgs ev)
         {
             LogWrapper.Logger.Debug(String.Format("Telemetry.NetworkAddressChangedCb"));
-            NetworkChangeTimer.Start();
+            NetworkChangeTimer?.Start();
         }
 
         private void NetworkChangeTimerHandler(Object source, ElapsedEventArgs e)
