@@ -163,7 +163,7 @@ namespace OSFeedback
             //comment很有可能包含隐私信息要加密处理
             if (!String.IsNullOrEmpty(this.Comment))
             {
-                MainMailBox mailbox = Mailbox.MainMailBox.GetInstance();
+                MainMailBox.GetInstance();
 
                 //byte 转换为 string后加密转换字符时出现乱码，这个最直接的问题表现为解密时会出现异常。
                 byte[] bytes = Encoding.Default.GetBytes(this.Comment);
@@ -184,7 +184,7 @@ namespace OSFeedback
         {
             LogWrapper.Logger.Debug("ExcalEvent.BuildFromXmlNode");
             //反序列化需要
-            MainMailBox mailbox = Mailbox.MainMailBox.GetInstance();
+            MainMailBox.GetInstance();
 
             FeedbackEvent request = new FeedbackEvent("post");
             foreach (XmlNode ele in parent_node.ChildNodes)
@@ -229,11 +229,10 @@ namespace OSFeedback
                         request.CmtType = ele.InnerText;
                         break;
                     case FeedbackEvent.N_COMMENT:
-                        string encryptString = ele.InnerText;
-                        byte[] decytrptBytes = Convert.FromBase64String(ele.InnerText);
+                        byte[] encryptedBytes = Convert.FromBase64String(ele.InnerText);
 
                         MBoxCipher cipher = MBoxCipher.GetInstance();
-                        byte[] bytes = cipher.Decrypt(decytrptBytes);
+                        byte[] bytes = cipher.Decrypt(encryptedBytes);
                         request.Comment = Encoding.Default.GetString(bytes);
                         break;
                     default:
