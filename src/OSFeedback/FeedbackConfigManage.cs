@@ -221,8 +221,8 @@ namespace OSFeedback
         {
             get 
             { 
-                int size = Convert.ToInt32(ConfigManager.Instance.FeedbackConfig[MAX_EVENT_NR]);
-                return size; }
+                return Convert.ToInt32(ConfigManager.Instance.FeedbackConfig[MAX_EVENT_NR]);
+            }
         }
 
         /// <summary>
@@ -232,8 +232,8 @@ namespace OSFeedback
         {
             get 
             { 
-                int interval = Convert.ToInt32(ConfigManager.Instance.FeedbackConfig[POST_INTERVAL]); 
-                return interval; }
+                return Convert.ToInt32(ConfigManager.Instance.FeedbackConfig[POST_INTERVAL]);
+            }
         }
 
         /// <summary>
@@ -243,8 +243,7 @@ namespace OSFeedback
         {
             get 
             {
-                int size = Convert.ToInt32(ConfigManager.Instance.FeedbackConfig[MAX_EVENT_POST]);
-                return size; 
+                return Convert.ToInt32(ConfigManager.Instance.FeedbackConfig[MAX_EVENT_POST]);
             }
         }
 
