@@ -304,8 +304,8 @@ namespace OSFeedback
                 _questionnaire[i] = new ScoreQuestion();
             }
 
-            _questionnaire[0].QuestionId = FeedbackQuestionnaireSetting.SATISFACTION_QUESTION_ID;
-            _questionnaire[0].TypeId = FeedbackQuestionnaireSetting.SATISFACTION_QUESTION_TYPE;
+            _questionnaire[(int)QuestionName.Satisfaction].QuestionId = FeedbackQuestionnaireSetting.SATISFACTION_QUESTION_ID;
+            _questionnaire[(int)QuestionName.Satisfaction].TypeId = FeedbackQuestionnaireSetting.SATISFACTION_QUESTION_TYPE;
             tagIDsOfOneQuestion = new Hashtable();
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.SATISFACTION_0_TAG_ID, (int)SatisfactionBoxId.SATISFACTION_0);
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.SATISFACTION_1_TAG_ID, (int)SatisfactionBoxId.SATISFACTION_1);
@@ -320,8 +320,8 @@ namespace OSFeedback
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.SATISFACTION_10_TAG_ID, (int)SatisfactionBoxId.SATISFACTION_10);
             _tagIDs.Add(FeedbackQuestionnaireSetting.SATISFACTION_QUESTION_ID, tagIDsOfOneQuestion);
 
-            _questionnaire[1].QuestionId = FeedbackQuestionnaireSetting.LIKELIHOOD_QUESTION_ID;
-            _questionnaire[1].TypeId = FeedbackQuestionnaireSetting.LIKELIHOOD_QUESTION_TYPE;
+            _questionnaire[(int)QuestionName.Likelihood].QuestionId = FeedbackQuestionnaireSetting.LIKELIHOOD_QUESTION_ID;
+            _questionnaire[(int)QuestionName.Likelihood].TypeId = FeedbackQuestionnaireSetting.LIKELIHOOD_QUESTION_TYPE;
             tagIDsOfOneQuestion = new Hashtable();
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.LIKELIHOOD_0_TAG_ID, (int)LikelihoodBoxId.LIKELIHOOD_0);
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.LIKELIHOOD_1_TAG_ID, (int)LikelihoodBoxId.LIKELIHOOD_1);
@@ -336,8 +336,8 @@ namespace OSFeedback
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.LIKELIHOOD_10_TAG_ID, (int)LikelihoodBoxId.LIKELIHOOD_10);
             _tagIDs.Add(FeedbackQuestionnaireSetting.LIKELIHOOD_QUESTION_ID, tagIDsOfOneQuestion);
 
-            _questionnaire[2].QuestionId = FeedbackQuestionnaireSetting.COMMENT_TYPE_QUESTION_ID;
-            _questionnaire[2].TypeId = FeedbackQuestionnaireSetting.COMMENT_TYPE_QUESTION_TYPE;
+            _questionnaire[(int)QuestionName.CommentType].QuestionId = FeedbackQuestionnaireSetting.COMMENT_TYPE_QUESTION_ID;
+            _questionnaire[(int)QuestionName.CommentType].TypeId = FeedbackQuestionnaireSetting.COMMENT_TYPE_QUESTION_TYPE;
             tagIDsOfOneQuestion = new Hashtable();
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.COMMENT_TYPE_POSITIVE_TAG_ID, FeedbackQuestionnaireSetting.COMMENT_TYPE_POSITIVE_TAG_ID.ToString());
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.COMMENT_TYPE_NEGATIVE_TAG_ID, FeedbackQuestionnaireSetting.COMMENT_TYPE_NEGATIVE_TAG_ID.ToString());
@@ -346,25 +346,25 @@ namespace OSFeedback
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.COMMENT_TYPE_NOT_LEAVE_TAG_ID, FeedbackQuestionnaireSetting.COMMENT_TYPE_NOT_LEAVE_TAG_ID.ToString());
             _tagIDs.Add(FeedbackQuestionnaireSetting.COMMENT_TYPE_QUESTION_ID, tagIDsOfOneQuestion);
 
-            _questionnaire[3].QuestionId = FeedbackQuestionnaireSetting.COMMENT_QUESTION_ID;
-            _questionnaire[3].TypeId = FeedbackQuestionnaireSetting.COMMENT_QUESTION_TYPE;
+            _questionnaire[(int)QuestionName.Comment].QuestionId = FeedbackQuestionnaireSetting.COMMENT_QUESTION_ID;
+            _questionnaire[(int)QuestionName.Comment].TypeId = FeedbackQuestionnaireSetting.COMMENT_QUESTION_TYPE;
             tagIDsOfOneQuestion = new Hashtable();
             _tagIDs.Add(FeedbackQuestionnaireSetting.COMMENT_QUESTION_ID, tagIDsOfOneQuestion);
 
-            _questionnaire[4].QuestionId = FeedbackQuestionnaireSetting.EMAIL_QUESTION_ID;
-            _questionnaire[4].TypeId = FeedbackQuestionnaireSetting.EMAIL_QUESTION_TYPE;
-            _questionnaire[4].Tags = new Tag[1];
+            _questionnaire[(int)QuestionName.EMail].QuestionId = FeedbackQuestionnaireSetting.EMAIL_QUESTION_ID;
+            _questionnaire[(int)QuestionName.EMail].TypeId = FeedbackQuestionnaireSetting.EMAIL_QUESTION_TYPE;
+            _questionnaire[(int)QuestionName.EMail].Tags = new Tag[1];
             Tag tag = new Tag();
             tag.Comment = string.Empty;
             tag.Selected = false;
             tag.TagId = FeedbackQuestionnaireSetting.EMAIL_TAG_ID;
-            _questionnaire[4].Tags[0] = tag;
+            _questionnaire[(int)QuestionName.EMail].Tags[0] = tag;
             tagIDsOfOneQuestion = new Hashtable();
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.EMAIL_TAG_ID, FeedbackQuestionnaireSetting.EMAIL_TAG_ID.ToString());
             _tagIDs.Add(FeedbackQuestionnaireSetting.EMAIL_QUESTION_ID, tagIDsOfOneQuestion);
 
-            _questionnaire[5].QuestionId = FeedbackQuestionnaireSetting.AGREEMENT_QUESTION_ID;
-            _questionnaire[5].TypeId = FeedbackQuestionnaireSetting.AGREEMENT_QUESTION_TYPE;
+            _questionnaire[(int)QuestionName.Agreement].QuestionId = FeedbackQuestionnaireSetting.AGREEMENT_QUESTION_ID;
+            _questionnaire[(int)QuestionName.Agreement].TypeId = FeedbackQuestionnaireSetting.AGREEMENT_QUESTION_TYPE;
             tagIDsOfOneQuestion = new Hashtable();
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.AGREEMENT_YES_TAG_ID, FeedbackQuestionnaireSetting.AGREEMENT_YES_TAG_ID.ToString());
             tagIDsOfOneQuestion.Add(FeedbackQuestionnaireSetting.AGREEMENT_NO_TAG_ID, FeedbackQuestionnaireSetting.AGREEMENT_NO_TAG_ID.ToString());
