@@ -110,9 +110,9 @@ namespace OSFeedback
 
         public override void Load()
         {
-            bool flag = MountTorritixSupportPartition();
-            LogWrapper.Logger.Info(string.Format("FeedbackEventManager.Load mount:{0}", flag));
-            if (flag)
+            bool mounted = MountTorritixSupportPartition();
+            LogWrapper.Logger.Info(string.Format("FeedbackEventManager.Load mount:{0}", mounted));
+            if (mounted)
             {
                 base.Load();
             }
@@ -149,9 +149,9 @@ namespace OSFeedback
             {
                 LogWrapper.Logger.Info("FeedbackEventManager Event null");
             }
-            bool flag = MountTorritixSupportPartition();
+            bool mounted = MountTorritixSupportPartition();
             string eventPath = this.EventPath ;
-            if (!flag)
+            if (!mounted)
             {
                 if (string.IsNullOrEmpty(_batchFile))
                 {
