@@ -27,8 +27,8 @@ namespace OSFeedback
         private const string _EndpointProductionUrl = "https://api.iperceptions.com/CollectionResult";
         private const string _PostFormat = "ScreenHeight={0}&ScreenWidth={1}&Location={2}&StartTime={3}&HiddenValues={4}&Response={5}";
 
-        private string BuildEvntData(FeedbackEvent evt) {
-            string _strEvntData = string.Format(
+        private string BuildEventData(FeedbackEvent evt) {
+            string eventData = string.Format(
                         _PostFormat,
                         evt.screenHeight,
                         evt.screenWidth,
@@ -37,9 +37,9 @@ namespace OSFeedback
                         evt.hiddenValue,
                         evt.RspData);
 
-            LogWrapper.Logger.Debug("postData: " + _strEvntData);
+            LogWrapper.Logger.Debug("postData: " + eventData);
 
-            return _strEvntData;
+            return eventData;
         }
 
 
@@ -74,12 +74,12 @@ namespace OSFeedback
                 Uri destinationUri = new Uri(url);
                 if (!proxy.IsBypassed(destinationUri))
                 {
-                    WebProxy temp = new WebProxy(proxy.GetProxy(destinationUri));
-                    temp.Credentials = CredentialCache.DefaultCredentials;
-                    webRequest.Proxy = temp;
+                    WebProxy destinationProxy = new WebProxy(proxy.GetProxy(destinationUri));
+                    destinationProxy.Credentials = CredentialCache.DefaultCredentials;
+                    webRequest.Proxy = destinationProxy;
                 }
                 
-                byte[] tmpPostData = System.Text.Encoding.GetEncoding("UTF-8").GetBytes(BuildEvntData(evt));
+                byte[] tmpPostData = System.Text.Encoding.GetEncoding("UTF-8").GetBytes(BuildEventData(evt));
                 Stream stream = webRequest.GetRequestStream();
                 stream.Write(tmpPostData, 0, tmpPostData.Length);
                 stream.Close();
@@ -180,7 +180,6 @@ namespace OSFeedback
         }
         private ulong? GetTagID(ulong questionID, string tagValue)
         {
-            ulong? tagID = default(ulong?);
             if (Singleton<FeedbackConfigManage>.Instance.TagIDs.Contains(questionID))
             {
                 System.Collections.Hashtable tmpTagIds = (System.Collections.Hashtable)Singleton<FeedbackConfigManage>.Instance.TagIDs[questionID];
@@ -192,7 +191,7 @@ namespace OSFeedback
                     }
                 }
             }
-            return tagID;
+            return null;
         }
         #endregion
         public string GetPostQuestionnaireData()
