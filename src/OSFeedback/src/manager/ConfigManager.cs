@@ -171,15 +171,15 @@ namespace OSFeedback
             // get Switch from Registry as per the Github Issue No.11 - [DAWS] Consistant backend dev and prd 
             bool releasebackendType = utilities.ExcalDebugSwitcher.GetDawsBackendType();
 
-            string pathReadConfigure = @"AO29Ry4GU29AyUlQn5xozgSjW/OU3ru0LGwAANq1GiOCQpAN0UcnalyU+tFOKrG4";
-            pathReadConfigure = "Excalibur"; // Hard coded to remove dependency on encrypted string
+            string appName = @"AO29Ry4GU29AyUlQn5xozgSjW/OU3ru0LGwAANq1GiOCQpAN0UcnalyU+tFOKrG4";
+            appName = "Excalibur"; // Hard coded to remove dependency on encrypted string
             if (utilities.Utils.IsReleaseBuild() && !releasebackendType)
             {
                 _configs = new NameValueCollection
                     {
                         {API_KEY, "<RELEASE_API_KEY_BASE64>"},
                         {SEC_KEY, "<RELEASE_SEC_KEY_BASE64>"},
-                        {APP_NAME, pathReadConfigure},
+                        {APP_NAME, appName},
                         {POST_INTERVAL, "5"},
                         {MAX_EVENT_NR, "5000"},
                         {MAX_EVENT_POST, "50"}
@@ -191,7 +191,7 @@ namespace OSFeedback
                     {
                         {API_KEY, "<DEBUG_API_KEY_BASE64>"},
                         {SEC_KEY, "<DEBUG_SEC_KEY_BASE64>"},
-                        {APP_NAME,pathReadConfigure},
+                        {APP_NAME,appName},
                         {POST_INTERVAL, "5"},
                         {MAX_EVENT_NR, "5000"},
                         {MAX_EVENT_POST, "50"}
