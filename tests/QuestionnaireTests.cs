@@ -27,7 +27,7 @@ namespace OSFeedback.Tests
             string data = FeedbackRequest.Instance.GetPostQuestionnaireData();
             Assert.DoesNotContain("\"Rating\":null", data);
             JObject parsed = JObject.Parse(data);
-            Assert.Equal(123917L, (long)parsed["MetaData"]["SurveyId"]);
+            Assert.Equal(FeedbackQuestionnaireSetting.SURVEY_ID, (long)parsed["MetaData"]["SurveyId"]);
             Assert.Equal(questionnaire.Length, ((JArray)parsed["Questionnaire"]).Count);
         }
 
